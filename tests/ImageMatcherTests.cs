@@ -1,0 +1,64 @@
+using System;
+using System.Drawing;
+using System.IO;
+using Xunit;
+using static CharacterImageMatching.Tests.Pictures;
+
+namespace CharacterImageMatching.Tests
+{
+	public class ImageMatcherTests
+	{
+		private static Bitmap Render(string text, Font font, int w, int h)
+		{
+			Bitmap bm = new Bitmap(w, h);
+			using (Graphics g = Graphics.FromImage(bm))
+			{
+				g.Clear(Color.White);
+				g.DrawString(text, font, Brushes.Black, 0, 0);
+			}
+			return bm;
+		}
+
+		[Fact]
+		public void RecogniseWithoutCloseSampleGivesNull()
+		{
+			ImageMatcher matcher = new ImageMatcher(new Splitter());
+			matcher.AddSample(new ImageMatcher.Sample('A', Draw("#.", "#.")));
+			double difRate;
+			Assert.Null(matcher.Recognise(Draw("#.", "#.", "#."), out difRate));
+			Assert.Equal(Double.MaxValue, difRate);
+			Assert.Null(matcher.Recognise(Draw("##", "#."), out difRate));
+		}
+
+		[Fact]
+		public void FindFontByHeightGivesThatHeight()
+		{
+			Font font = CharacterImageMatcher.FindFontByHeight(new FontFamily("DejaVu Sans"), FontStyle.Regular, 20);
+			Assert.Equal(20, new Splitter().CutEdge(Render("0", font, 100, 100)).Height);
+		}
+
+		[Fact]
+		public void CharacterImageMatcherReadsItsFont()
+		{
+			Font font = new Font("DejaVu Sans", 30, FontStyle.Regular, GraphicsUnit.Pixel);
+			CharacterImageMatcher matcher = new CharacterImageMatcher("0123456789".ToCharArray(), font);
+			string read = "";
+			double matchRate;
+			foreach (Bitmap piece in new Splitter(new BrightnessColorMatcher(0.5F, true)).Split(Render("2907", font, 100, 40)))
+			{
+				read += matcher.Recognise(piece, out matchRate);
+			}
+			Assert.Equal("2907", read);
+		}
+
+		[Fact]
+		public void CharacterImageMatcherWithoutFittingTemplate()
+		{
+			Font font = new Font("DejaVu Sans", 30, FontStyle.Regular, GraphicsUnit.Pixel);
+			Assert.Throws<Exception>(() => new CharacterImageMatcher(new char[0], font));
+			double matchRate;
+			Assert.Equal('a', new CharacterImageMatcher("ab".ToCharArray(), font).Recognise(Draw("#"), out matchRate));
+			Assert.Equal(0, matchRate);
+		}
+	}
+}
