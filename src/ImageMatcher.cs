@@ -31,7 +31,7 @@ namespace CharacterImageMatching
 		{
 			foreach (char ch in chs)
 			{
-				string[] files = Directory.GetFiles(dir + ch + "\\", "*.bmp");
+				string[] files = Directory.GetFiles(dir + ch + Path.DirectorySeparatorChar, "*.bmp");
 				foreach (string file in files)
 				{
 					this.AddSample(new Sample(ch, new Bitmap(file)));
@@ -83,7 +83,7 @@ namespace CharacterImageMatching
 								Bitmap bm = splitter.CutEdge(bitmap);
 								if (bm != null)
 								{
-									bm.Save(dir + c + "\\" + fontFamily.Name + "-" + ((Enum)fontStyle).ToString("g") + "." + j + ".bmp", ImageFormat.Bmp);
+									bm.Save(dir + c + Path.DirectorySeparatorChar + fontFamily.Name + "-" + ((Enum)fontStyle).ToString("g") + "." + j + ".bmp", ImageFormat.Bmp);
 								}
 							}
 							font.Dispose();

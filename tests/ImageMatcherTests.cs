@@ -31,6 +31,32 @@ namespace CharacterImageMatching.Tests
 		}
 
 		[Fact]
+		public void CreatedFilesLoadAsSamples()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) + Path.DirectorySeparatorChar;
+			Directory.CreateDirectory(dir + "A");
+			Directory.CreateDirectory(dir + "B");
+			try
+			{
+				ImageMatcher matcher = new ImageMatcher(new Splitter());
+				matcher.CreateFiles(dir, new[] { 'A', 'B' }, 12, 12);
+				Bitmap saved = new Bitmap(Path.Combine(dir, "B", "DejaVu Sans-Regular.12.bmp"));
+				Assert.Equal(saved.Size, new Splitter().CutEdge(saved).Size);
+				Assert.NotEmpty(Directory.GetFiles(dir + "A", "*.bmp"));
+
+				matcher.LoadFiles(dir, new[] { 'A', 'B' });
+				Bitmap piece = new Splitter().CutEdge(Render("B", new Font("DejaVu Sans", 12, FontStyle.Regular, GraphicsUnit.Pixel), 18, 18));
+				double difRate;
+				Assert.Equal('B', matcher.Recognise(piece, out difRate));
+				saved.Dispose();
+			}
+			finally
+			{
+				Directory.Delete(dir, true);
+			}
+		}
+
+		[Fact]
 		public void FindFontByHeightGivesThatHeight()
 		{
 			Font font = CharacterImageMatcher.FindFontByHeight(new FontFamily("DejaVu Sans"), FontStyle.Regular, 20);
