@@ -136,8 +136,9 @@ namespace CharacterImageMatching
 					if (w <= w2)
 					{
 						left1 = 0;
-						right2 = w2 = w;
 						left2 = (w2 - w) / 2;
+						right2 = left2 + w;
+						w2 = w;
 					}
 					else
 					{
@@ -149,8 +150,9 @@ namespace CharacterImageMatching
 					if (h <= h2)
 					{
 						top1 = 0;
-						bottom2 = h2 = h;
 						top2 = (h2 - h) / 2;
+						bottom2 = top2 + h;
+						h2 = h;
 					}
 					else
 					{
@@ -361,8 +363,9 @@ namespace CharacterImageMatching
 				if (w <= w2)
 				{
 					left1 = 0;
-					right2 = w2 = w;
 					left2 = (w2 - w) / 2;
+					right2 = left2 + w;
+					w2 = w;
 				}
 				else
 				{
@@ -374,8 +377,9 @@ namespace CharacterImageMatching
 				if (h <= h2)
 				{
 					top1 = 0;
-					bottom2 = h2 = h;
 					top2 = (h2 - h) / 2;
+					bottom2 = top2 + h;
+					h2 = h;
 				}
 				else
 				{

@@ -20,6 +20,17 @@ namespace CharacterImageMatching.Tests
 		}
 
 		[Fact]
+		public void RecogniseCentresTheNarrowerPicture()
+		{
+			ImageMatcher matcher = new ImageMatcher(new Splitter());
+			matcher.AddSamples(new[] { new ImageMatcher.Sample('L', Draw("#.#.", "#.#.")) });
+			matcher.AddSample(new ImageMatcher.Sample('C', Draw(".#.#", ".#.#")));
+			double difRate;
+			Assert.Equal('C', matcher.Recognise(Draw("#.", "#.", "#.", "#."), out difRate));
+			Assert.Equal(0, difRate);
+		}
+
+		[Fact]
 		public void RecogniseWithoutCloseSampleGivesNull()
 		{
 			ImageMatcher matcher = new ImageMatcher(new Splitter());
