@@ -192,7 +192,7 @@ namespace CharacterImageMatching
 
 		public static Bitmap Part(Bitmap bm, Rectangle rect)
 		{
-			return Part(bm, rect.Left, rect.Right, rect.Top, rect.Bottom);
+			return Part(bm, rect.Left, rect.Right - 1, rect.Top, rect.Bottom - 1);
 		}
 
 		/// <summary>

@@ -35,5 +35,16 @@ namespace CharacterImageMatching.Tests
 			Assert.Equal(new[] { "#.r" }, Text(Splitter.Part(bm, 1, 3, 2, 2)));
 			Assert.Null(Splitter.BlackColorSplitter.CutEdge(Draw("r.")));
 		}
+
+		[Fact]
+		public void PartTakesTheRectangleItCovers()
+		{
+			Bitmap bm = Draw(
+				".#..",
+				"#r..",
+				"....");
+			Assert.Equal(new[] { "r." }, Text(Splitter.Part(bm, new Rectangle(1, 1, 2, 1))));
+			Assert.Equal(Text(bm), Text(Splitter.Part(bm, new Rectangle(0, 0, 4, 3))));
+		}
 	}
 }
