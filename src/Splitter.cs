@@ -99,9 +99,8 @@ namespace CharacterImageMatching
 		}
 
 		/// <summary>
-		/// A character is a run of columns containing a matching pixel. A run still open at the
-		/// right edge is never closed, so a glyph touching the last column is dropped. Each piece
-		/// is trimmed with this matcher.
+		/// A character is a run of columns containing a matching pixel. Each piece is trimmed with
+		/// this matcher.
 		/// </summary>
 		public virtual Bitmap[] SplitRemainColor(Bitmap bm)
 		{
@@ -137,6 +136,10 @@ namespace CharacterImageMatching
 						list.Add(CutEdge(Part(bm, tempStart, i - 1, 0, maxHeight - 1)));
 					}
 				}
+			}
+			if (start)
+			{
+				list.Add(CutEdge(Part(bm, tempStart, maxWidth - 1, 0, maxHeight - 1)));
 			}
 
 			return (Bitmap[])list.ToArray(typeof(Bitmap));
@@ -186,6 +189,10 @@ namespace CharacterImageMatching
 						list.Add(BlackColorSplitter.CutEdge(bm1));
 					}
 				}
+			}
+			if (start)
+			{
+				list.Add(BlackColorSplitter.CutEdge(Part(bm, tempStart, maxWidth - 1, 0, maxHeight - 1)));
 			}
 			return (Bitmap[])list.ToArray(typeof(Bitmap));
 		}

@@ -12,6 +12,24 @@ namespace CharacterImageMatching.Tests
 			".......");
 
 		[Fact]
+		public void SplitGivesTrimmedBlackPieces()
+		{
+			Bitmap[] pieces = new Splitter(new SimpleColorMatcher(Color.Red)).Split(Line);
+			Assert.Equal(2, pieces.Length);
+			Assert.Equal(new[] { "#.", "##" }, Text(pieces[0]));
+			Assert.Equal(new[] { "##", "#." }, Text(pieces[1]));
+		}
+
+		[Fact]
+		public void SplitRemainColorKeepsColours()
+		{
+			Bitmap[] pieces = new Splitter(new SimpleColorMatcher(Color.Red)).SplitRemainColor(Line);
+			Assert.Equal(2, pieces.Length);
+			Assert.Equal(new[] { "r.", "rr" }, Text(pieces[0]));
+			Assert.Equal(new[] { "rr", "r." }, Text(pieces[1]));
+		}
+
+		[Fact]
 		public void SameWidthSplitCutsNearlyEqualStrips()
 		{
 			Splitter splitter = new Splitter();
