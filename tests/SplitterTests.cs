@@ -12,18 +12,15 @@ namespace CharacterImageMatching.Tests
 			".......");
 
 		[Fact]
-		public void SplitGivesTrimmedBlackPieces()
+		public void SplitGivesTrimmedPieces()
 		{
-			Bitmap[] pieces = new Splitter(new SimpleColorMatcher(Color.Red)).Split(Line);
+			Splitter splitter = new Splitter(new SimpleColorMatcher(Color.Red));
+			Bitmap[] pieces = splitter.Split(Line);
 			Assert.Equal(2, pieces.Length);
 			Assert.Equal(new[] { "#.", "##" }, Text(pieces[0]));
 			Assert.Equal(new[] { "##", "#." }, Text(pieces[1]));
-		}
 
-		[Fact]
-		public void SplitRemainColorKeepsColours()
-		{
-			Bitmap[] pieces = new Splitter(new SimpleColorMatcher(Color.Red)).SplitRemainColor(Line);
+			pieces = splitter.SplitRemainColor(Line);
 			Assert.Equal(2, pieces.Length);
 			Assert.Equal(new[] { "r.", "rr" }, Text(pieces[0]));
 			Assert.Equal(new[] { "rr", "r." }, Text(pieces[1]));
