@@ -84,6 +84,7 @@ namespace CharacterImageMatching
 								if (bm != null)
 								{
 									bm.Save(dir + c + Path.DirectorySeparatorChar + fontFamily.Name + "-" + ((Enum)fontStyle).ToString("g") + "." + j + ".bmp", ImageFormat.Bmp);
+									bm.Dispose();
 								}
 							}
 							font.Dispose();
@@ -91,6 +92,7 @@ namespace CharacterImageMatching
 					}
 				}
 			}
+			STRING_COLOR.Dispose();
 		}
 
 		protected virtual double Dif(Color c1, Color c2)
@@ -266,7 +268,7 @@ namespace CharacterImageMatching
 		/// </summary>
 		public static Font FindFontByHeight(FontFamily fontFamily, FontStyle fs, float height)
 		{
-			Font result;
+			Font result = null;
 			Bitmap bitmap = new Bitmap(100, 100);
 			Graphics g = Graphics.FromImage(bitmap);
 			Brush brush = new SolidBrush(Color.Black);
@@ -277,14 +279,18 @@ namespace CharacterImageMatching
 
 			do
 			{
+				if (result != null)
+					result.Dispose();
 				g.Clear(Color.White);
 				float mid = (min + max) / 2;
 				g.DrawString("0", result = new Font(fontFamily, mid, fs, GraphicsUnit.Pixel), brush, 0, 0);
 
 				Bitmap bm2 = splitter.CutEdge(bitmap);
-				if (bm2.Height == height)
-					return result;
-				if (bm2.Height > height)
+				int bm2Height = bm2.Height;
+				bm2.Dispose();
+				if (bm2Height == height)
+					break;
+				if (bm2Height > height)
 				{
 					max = mid;
 				}
@@ -294,6 +300,9 @@ namespace CharacterImageMatching
 				}
 			}
 			while (max - min > 0.1F);
+			g.Dispose();
+			brush.Dispose();
+			bitmap.Dispose();
 			return result;
 		}
 
@@ -322,6 +331,9 @@ namespace CharacterImageMatching
 				AvgHeight += bms[t].Height;
 			}
 			AvgHeight /= bms.Length;
+			g.Dispose();
+			brush.Dispose();
+			bitmap.Dispose();
 		}
 
 		public Font Font
