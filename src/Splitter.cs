@@ -133,13 +133,17 @@ namespace CharacterImageMatching
 					if (start)
 					{
 						start = false;
-						list.Add(CutEdge(Part(bm, tempStart, i - 1, 0, maxHeight - 1)));
+						Bitmap bm1 = Part(bm, tempStart, i - 1, 0, maxHeight - 1);
+						list.Add(CutEdge(bm1));
+						bm1.Dispose();
 					}
 				}
 			}
 			if (start)
 			{
-				list.Add(CutEdge(Part(bm, tempStart, maxWidth - 1, 0, maxHeight - 1)));
+				Bitmap bm1 = Part(bm, tempStart, maxWidth - 1, 0, maxHeight - 1);
+				list.Add(CutEdge(bm1));
+				bm1.Dispose();
 			}
 
 			return (Bitmap[])list.ToArray(typeof(Bitmap));
@@ -187,13 +191,17 @@ namespace CharacterImageMatching
 						Bitmap bm1 = Part(bm, tempStart, i - 1, 0, maxHeight - 1);
 						bool[,] bms = SimpleColorMatcher.BlackColorMatcher.GetMatchingBools(bm1);
 						list.Add(BlackColorSplitter.CutEdge(bm1));
+						bm1.Dispose();
 					}
 				}
 			}
 			if (start)
 			{
-				list.Add(BlackColorSplitter.CutEdge(Part(bm, tempStart, maxWidth - 1, 0, maxHeight - 1)));
+				Bitmap bm1 = Part(bm, tempStart, maxWidth - 1, 0, maxHeight - 1);
+				list.Add(BlackColorSplitter.CutEdge(bm1));
+				bm1.Dispose();
 			}
+			bm.Dispose();
 			return (Bitmap[])list.ToArray(typeof(Bitmap));
 		}
 
