@@ -83,7 +83,7 @@ namespace CharacterImageMatching
 								Bitmap bm = splitter.CutEdge(bitmap);
 								if (bm != null)
 								{
-									bm.Save(dir + c + Path.DirectorySeparatorChar + fontFamily.Name + "-" + ((Enum)fontStyle).ToString("g") + "." + j + ".bmp", ImageFormat.Bmp);
+									bm.Save(dir + c + Path.DirectorySeparatorChar + fontFamily.Name + "-" + fontStyle.ToString("g") + "." + j + ".bmp", ImageFormat.Bmp);
 									bm.Dispose();
 								}
 							}
