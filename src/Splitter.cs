@@ -189,7 +189,6 @@ namespace CharacterImageMatching
 					{
 						start = false;
 						Bitmap bm1 = Part(bm, tempStart, i - 1, 0, maxHeight - 1);
-						bool[,] bms = SimpleColorMatcher.BlackColorMatcher.GetMatchingBools(bm1);
 						list.Add(BlackColorSplitter.CutEdge(bm1));
 						bm1.Dispose();
 					}
@@ -220,8 +219,7 @@ namespace CharacterImageMatching
 			{
 				for (int j = result.Height - 1; j >= 0; j--)
 				{
-					Color c = bm.GetPixel(i + left, j + top);
-					result.SetPixel(i, j, c);
+					result.SetPixel(i, j, bm.GetPixel(i + left, j + top));
 				}
 			}
 			return result;
