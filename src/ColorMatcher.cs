@@ -91,7 +91,7 @@ namespace CharacterImageMatching
 		/// <summary>
 		/// Accepts hues within delta of hue, in degrees. A window that dips below 0 is shifted up
 		/// by 360, and hues below the window are lifted by 360 before testing. For example, hue 10
-		/// with delta 20 gives 340..380, which matches 350 and also 5, tested as 365.
+		/// with delta 20 gives 350..390, which matches 350 and also 5, tested as 365.
 		/// </summary>
 		public HueMatcher(float hue, float delta)
 		{
